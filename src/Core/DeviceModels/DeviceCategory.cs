@@ -1,0 +1,10 @@
+namespace DalsaNex.Core.DeviceModels
+{
+    public enum DeviceCategory
+    {
+        SimRacing,
+        Desktop,
+        System,
+        Unknown
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using DalsaNex.Core.DeviceModels;
+
+namespace DalsaNex.Infrastructure.DeviceWatcher
+{
+    public interface IDeviceScanner
+    {
+        IEnumerable<DeviceDescriptor> Scan();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace DalsaNex.UI.Tutorial
+{
+    public partial class TutorialView : UserControl
+    {
+        public TutorialView()
+        {
+            InitializeComponent();
+        }
+    }
+}
