@@ -8,7 +8,8 @@ namespace DalsaNex.Infrastructure.DeviceWatcher
     {
         private List<IDeviceScanner> _scanners = new()
         {
-            new DirectInputScanner()
+            new DirectInputScanner(),
+            new EcosystemScanner()
         };
 
         public List<DeviceDescriptor> GetAllDevices()

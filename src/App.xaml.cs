@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DalsaNex
+{
+    public partial class App : Application
+    {
+    }
+}
