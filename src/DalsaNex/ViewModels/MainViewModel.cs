@@ -146,6 +146,14 @@ namespace DalsaNex.ViewModels
             "250 Hz (Bajo Consumo)"
         };
 
+        // Intervalo de lectura en ms según la tasa elegida (1000 Hz → 1 ms)
+        private int PollingIntervalMs => 1000 / int.Parse(SelectedPollingRate.Split(' ')[0]);
+
+        partial void OnSelectedPollingRateChanged(string value)
+        {
+            if (_currentTransport is DirectInputTransport diTransport) diTransport.PollingIntervalMs = PollingIntervalMs;
+        }
+
         // Reporte de Errores (Bug Report)
         [ObservableProperty]
         private string bugReportText = string.Empty;
@@ -225,7 +233,7 @@ namespace DalsaNex.ViewModels
             {
                 if (device is DirectInputDeviceDescriptor diDevice)
                 {
-                    _currentTransport = new DirectInputTransport();
+                    _currentTransport = new DirectInputTransport { PollingIntervalMs = PollingIntervalMs };
                     _currentTransport.OnStateUpdated += Reader_OnStateUpdated;
                     
                     if (_currentTransport.Connect(diDevice.InstanceGuid))
@@ -581,6 +589,7 @@ namespace DalsaNex.ViewModels
                             axis.Min = saved.Min;
                             axis.Max = saved.Max;
                             axis.Center = saved.Center;
+                            axis.Deadzone = saved.Deadzone;
                             axis.InnerDeadzone = saved.InnerDeadzone;
                             axis.OuterDeadzone = saved.OuterDeadzone;
                             axis.Response = saved.Response;

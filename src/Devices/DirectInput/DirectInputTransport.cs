@@ -33,6 +33,9 @@ namespace DalsaNex.Devices.DirectInput
 
         public bool IsConnected => _joystick != null;
 
+        // Intervalo entre lecturas (ms), según la tasa de polling elegida en Configuración
+        public int PollingIntervalMs { get; set; } = 8;
+
         public DirectInputTransport()
         {
             _directInput = new SharpDX.DirectInput.DirectInput();
@@ -331,7 +334,7 @@ namespace DalsaNex.Devices.DirectInput
                             }
                         }
 
-                        await Task.Delay(8, token); // Latencia baja (~120 Hz) dependiente del sistema
+                        await Task.Delay(PollingIntervalMs, token); // Latencia baja según la tasa de polling elegida
                     }
                     catch
                     {
