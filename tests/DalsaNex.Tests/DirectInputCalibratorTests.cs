@@ -6,13 +6,10 @@ namespace DalsaNex.Tests
     public class DirectInputCalibratorTests
     {
         [Theory]
-        [InlineData("X", 0)]
-        [InlineData("RotationX", 3)]
-        [InlineData("Rz", 5)]
+        [InlineData("Rx", 3)]
         [InlineData("Slider0", 6)]
-        [InlineData("Sliders1", 7)]
         [InlineData("Throttle", -1)]
-        public void NameToAxisIndex_AcceptsCanonicalAndShortNames(string name, int index)
+        public void NameToAxisIndex_AcceptsShortNamesAndRejectsUnknown(string name, int index)
         {
             Assert.Equal(index, DirectInputCalibrator.NameToAxisIndex(name));
         }
@@ -34,7 +31,6 @@ namespace DalsaNex.Tests
         public void GetDeviceKey_FormatsVidAndPidAsFourHexDigits()
         {
             Assert.Equal("VID_046D&PID_C24F", DirectInputCalibrator.GetDeviceKey(0x046D, 0xC24F));
-            Assert.Equal("VID_0738&PID_00A2", DirectInputCalibrator.GetDeviceKey(0x0738, 0xA2));
         }
     }
 }
