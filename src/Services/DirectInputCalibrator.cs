@@ -94,7 +94,7 @@ namespace DalsaNex.Services
 
         /// <summary>
         /// Scans `Calibration` subkeys to locate the instance whose GUID matches the active device.
-        /// If not found, falls back to "0" or the first available instance.
+        /// If not found, falls back to "0" or the first available instance, unless another controller's GUID holds it.
         /// </summary>
         private static string? FindCalibrationInstance(RegistryKey deviceKey, Guid deviceGuid)
         {
@@ -128,11 +128,11 @@ namespace DalsaNex.Services
                 }
             }
 
-            // Fallback: prefer instance "0" if it exists, otherwise pick the first available instance
-            if (Array.IndexOf(subKeys, "0") >= 0)
-                return "0";
-
-            return subKeys[0];
+            // Fallback: prefer instance "0" if it exists, otherwise pick the first available instance,
+            // but never one that already belongs to another controller (a GUID that didn't match above)
+            string fallback = Array.IndexOf(subKeys, "0") >= 0 ? "0" : subKeys[0];
+            using var fallbackKey = calKey.OpenSubKey(fallback);
+            return fallbackKey?.GetValue("GUID") is byte[] { Length: 16 } ? null : fallback;
         }
 
         /// <summary>
@@ -207,7 +207,14 @@ namespace DalsaNex.Services
 
                 string? instanceKey = FindCalibrationInstance(deviceKey, deviceGuid);
                 if (string.IsNullOrEmpty(instanceKey))
-                    instanceKey = "0";
+                {
+                    // New instance: the first free number, so no other controller's instance is overwritten
+                    using var calKey = deviceKey.OpenSubKey("Calibration");
+                    var usedKeys = calKey?.GetSubKeyNames() ?? Array.Empty<string>();
+                    int next = 0;
+                    while (Array.IndexOf(usedKeys, next.ToString()) >= 0) next++;
+                    instanceKey = next.ToString();
+                }
 
                 string instancePath = keyPath + @"\Calibration\" + instanceKey;
                 using var instKey = Registry.CurrentUser.CreateSubKey(instancePath, true);

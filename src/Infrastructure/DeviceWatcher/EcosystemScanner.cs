@@ -61,7 +61,8 @@ namespace DalsaNex.Infrastructure.DeviceWatcher
             try
             {
                 using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_342D&PID_E4CF");
-                return key != null;
+                // Enum\USB keeps the key after unplugging; only a present instance has the volatile "Control" subkey
+                return key != null && Array.Exists(key.GetSubKeyNames(), instance => { using var control = key.OpenSubKey(instance + @"\Control"); return control != null; });
             }
             catch { return false; }
         }
@@ -71,7 +72,7 @@ namespace DalsaNex.Infrastructure.DeviceWatcher
             try
             {
                 using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_1A86&PID_7523");
-                if (key != null) return true;
+                if (key != null && Array.Exists(key.GetSubKeyNames(), instance => { using var control = key.OpenSubKey(instance + @"\Control"); return control != null; })) return true;
                 return File.Exists(@"C:\Program Files (x86)\SimHub\SimHubWPF.exe");
             }
             catch { return false; }
