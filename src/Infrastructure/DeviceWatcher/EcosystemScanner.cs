@@ -61,8 +61,7 @@ namespace DalsaNex.Infrastructure.DeviceWatcher
             try
             {
                 using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_342D&PID_E4CF");
-                // Enum\USB keeps the key after unplugging; only a present instance has the volatile "Control" subkey
-                return key != null && Array.Exists(key.GetSubKeyNames(), instance => { using var control = key.OpenSubKey(instance + @"\Control"); return control != null; });
+                return key != null && HasPresentInstance(key);
             }
             catch { return false; }
         }
@@ -72,10 +71,20 @@ namespace DalsaNex.Infrastructure.DeviceWatcher
             try
             {
                 using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\USB\VID_1A86&PID_7523");
-                if (key != null && Array.Exists(key.GetSubKeyNames(), instance => { using var control = key.OpenSubKey(instance + @"\Control"); return control != null; })) return true;
+                if (key != null && HasPresentInstance(key)) return true;
                 return File.Exists(@"C:\Program Files (x86)\SimHub\SimHubWPF.exe");
             }
             catch { return false; }
+        }
+
+        // Enum\USB conserva la clave tras desconectar; solo una instancia presente tiene la subclave volátil "Control"
+        private static bool HasPresentInstance(RegistryKey key)
+        {
+            return Array.Exists(key.GetSubKeyNames(), instance =>
+            {
+                using var control = key.OpenSubKey(instance + @"\Control");
+                return control != null;
+            });
         }
     }
 }
