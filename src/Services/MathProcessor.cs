@@ -13,22 +13,22 @@ namespace DalsaNex.Services
         {
             if (axis == null) return;
 
-            double raw = (double)axis.RawValue;
-            double min = (double)axis.Min;
-            double ctr = (double)axis.Center;
-            double max = (double)axis.Max;
+            double raw = axis.RawValue;
+            double min = axis.Min;
+            double ctr = axis.Center;
+            double max = axis.Max;
 
             if (max == min) max = min + 1;
 
-            // 1. Calcular RawPercent (normalizado dinámicamente usando el físico real LogicalMin/LogicalMax)
-            double logMin = (double)axis.LogicalMin;
-            double logMax = (double)(axis.LogicalMax > axis.LogicalMin ? axis.LogicalMax : 65535);
+            // Calcular RawPercent (normalizado dinámicamente usando el físico real LogicalMin/LogicalMax)
+            double logMin = axis.LogicalMin;
+            double logMax = axis.LogicalMax > axis.LogicalMin ? axis.LogicalMax : 65535;
             double logRange = logMax - logMin;
             if (logRange <= 0) logRange = 1;
 
             axis.RawPercent = Math.Clamp(((raw - logMin) / logRange) * 100.0, 0, 100);
 
-            // 2. Calcular Windows_Calibrated_Percent (lo que Windows devuelve con la calibración actual guardada)
+            // Calcular WindowsCalibratedPercent (lo que Windows devuelve con la calibración actual guardada)
             double calibPercent = 0;
             if (axis.IsCentered)
             {
@@ -56,9 +56,9 @@ namespace DalsaNex.Services
             }
             axis.WindowsCalibratedPercent = Math.Clamp(calibPercent, 0, 100);
             // Calcular el valor calibrado extrapolado (0-65535) para Windows
-            axis.WindowsCalibratedValue = (int)Math.Round(((double)axis.WindowsCalibratedPercent / 100.0) * 65535.0);
+            axis.WindowsCalibratedValue = (int)Math.Round((axis.WindowsCalibratedPercent / 100.0) * 65535.0);
 
-            // 4. Configurar visualmente la coordenada del punto XY real del sensor para el gráfico Raw 0-100%
+            // Configurar visualmente la coordenada del punto XY real del sensor para el gráfico Raw 0-100%
             axis.CurrentDotX = Math.Clamp(axis.RawPercent, 0, 100);
             axis.CurrentDotY = Math.Clamp(100.0 - axis.WindowsCalibratedPercent, 0, 100);
 
