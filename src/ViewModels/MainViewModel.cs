@@ -220,7 +220,7 @@ namespace DalsaNex.ViewModels
             // Desconectar transporte actual si existe
             if (_currentTransport != null)
             {
-                _currentTransport.OnStateUpdated -= Reader_OnStateUpdated;
+                _currentTransport.OnStateUpdated -= Transport_OnStateUpdated;
                 _currentTransport.Disconnect();
                 _currentTransport = null;
             }
@@ -234,7 +234,7 @@ namespace DalsaNex.ViewModels
                 if (device is DirectInputDeviceDescriptor diDevice)
                 {
                     _currentTransport = new DirectInputTransport { PollingIntervalMs = PollingIntervalMs };
-                    _currentTransport.OnStateUpdated += Reader_OnStateUpdated;
+                    _currentTransport.OnStateUpdated += Transport_OnStateUpdated;
                     
                     if (_currentTransport.Connect(diDevice.InstanceGuid))
                     {
@@ -371,7 +371,7 @@ namespace DalsaNex.ViewModels
             }
         }
 
-        private void Reader_OnStateUpdated(Dictionary<string, int> state)
+        private void Transport_OnStateUpdated(Dictionary<string, int> state)
         {
             // Despachar actualización de UI en hilo principal de WPF
             System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
