@@ -28,8 +28,8 @@ namespace DalsaNex.Devices.DirectInput
                 }
 
                 // 2. Enumeración de todos los dispositivos (DeviceClass.All) que sean Sticks, Gamepads, volantes o de vuelo
-                var gameControllerDevices = directInput.GetDevices(DeviceClass.All, DeviceEnumerationFlags.AttachedOnly);
-                foreach (var device in gameControllerDevices)
+                var allDevices = directInput.GetDevices(DeviceClass.All, DeviceEnumerationFlags.AttachedOnly);
+                foreach (var device in allDevices)
                 {
                     if (device.Type == DeviceType.Joystick ||
                         device.Type == DeviceType.FirstPerson ||
@@ -65,7 +65,7 @@ namespace DalsaNex.Devices.DirectInput
 
             var deviceName = string.IsNullOrWhiteSpace(instance.InstanceName) ? instance.ProductName : instance.InstanceName;
             
-            bool isAnta = deviceName.Contains("ObviRo", StringComparison.OrdinalIgnoreCase) ||
+            bool isObviRo = deviceName.Contains("ObviRo", StringComparison.OrdinalIgnoreCase) ||
                           deviceName.Contains("Anta", StringComparison.OrdinalIgnoreCase) ||
                           deviceName.Contains("Pico", StringComparison.OrdinalIgnoreCase) ||
                           deviceName.Contains("RP2040", StringComparison.OrdinalIgnoreCase) ||
@@ -102,11 +102,11 @@ namespace DalsaNex.Devices.DirectInput
                 Id = instance.InstanceGuid,
                 InstanceGuid = instance.InstanceGuid,
                 Name = deviceName.Trim(),
-                Manufacturer = isAnta ? "ObviRo" : "DirectInput",
+                Manufacturer = isObviRo ? "ObviRo" : "DirectInput",
                 Vid = vid,
                 Pid = pid,
                 Category = DeviceCategory.SimRacing,
-                IsObviRoDevice = isAnta,
+                IsObviRoDevice = isObviRo,
                 IsConnected = true,
                 Subtitle = subtitle,
                 Description = desc,
