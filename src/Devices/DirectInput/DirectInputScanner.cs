@@ -66,11 +66,11 @@ namespace DalsaNex.Devices.DirectInput
             var deviceName = string.IsNullOrWhiteSpace(instance.InstanceName) ? instance.ProductName : instance.InstanceName;
             
             bool isObviRo = deviceName.Contains("ObviRo", StringComparison.OrdinalIgnoreCase) ||
-                          deviceName.Contains("Anta", StringComparison.OrdinalIgnoreCase) ||
-                          deviceName.Contains("Pico", StringComparison.OrdinalIgnoreCase) ||
-                          deviceName.Contains("RP2040", StringComparison.OrdinalIgnoreCase) ||
-                          vidValue == 0x2E8A ||
-                          vidValue == 0x239A;
+                            deviceName.Contains("Anta", StringComparison.OrdinalIgnoreCase) ||
+                            deviceName.Contains("Pico", StringComparison.OrdinalIgnoreCase) ||
+                            deviceName.Contains("RP2040", StringComparison.OrdinalIgnoreCase) ||
+                            vidValue == 0x2E8A ||
+                            vidValue == 0x239A;
 
             // Determinamos subtítulos y descripciones descriptivas informativas sin lógicas pesadas
             string subtitle = "DISPOSITIVO DIRECTINPUT";
