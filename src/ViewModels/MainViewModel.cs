@@ -270,8 +270,8 @@ namespace DalsaNex.ViewModels
                             // Rango lógico reportado por DirectInput
                             if (ranges.TryGetValue(name, out var logRange))
                             {
-                                axisInfo.LogicalMin = logRange.Item1;
-                                axisInfo.LogicalMax = logRange.Item2;
+                                axisInfo.LogicalMin = logRange.Min;
+                                axisInfo.LogicalMax = logRange.Max;
                             }
                             else
                             {
